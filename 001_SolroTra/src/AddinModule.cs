@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using AddinExpress.MSO;
 using Csla;
 using SolroTra.Shared;
-using SolroTra.Shared.SharedEnums;
+using static SolroTra.Shared.SharedEnums;
 using Microsoft.Office.Interop.Excel;
 using _Application = Microsoft.Office.Interop.Excel._Application;
 
@@ -337,7 +337,7 @@ namespace SolroTra
                     
                     if(_sessionState.ConnectedToDataSource())    { 
                         _sessionState.FunctionHandler.ClearFunctionBundles();
-                        _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.Scan;
+                        _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.CachingCalculations;
                         ActiveSheet.EnableCalculation = false;          // disable 
                         ActiveSheet.EnableCalculation = true; ;         // enable
                         ActiveSheet.Calculate();
@@ -345,7 +345,7 @@ namespace SolroTra
 						var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler);
                         fastCalcDialog.ShowDialog();
                         
-						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.Calc;
+						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.LoadingCalculations;
                         ActiveSheet.EnableCalculation = false;          // disable 
                         ActiveSheet.EnableCalculation = true; ;         // enable
                         ActiveSheet.Calculate();
@@ -358,7 +358,7 @@ namespace SolroTra
             }
             finally
             {
-                _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.None;
+                _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.Inactive;
             }
         }
 
@@ -372,13 +372,13 @@ namespace SolroTra
                     
                     if(_sessionState.ConnectedToDataSource())    { 
                         _sessionState.FunctionHandler.ClearFunctionBundles();
-                        _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.Scan;
+                        _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.CachingCalculations;
                         ExcelApp.CalculateFull();
                         
 						var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler);
                         fastCalcDialog.ShowDialog();
                         
-						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.Calc;
+						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.LoadingCalculations;
                         ExcelApp.CalculateFull();
                     }
                 }
@@ -389,7 +389,7 @@ namespace SolroTra
             }
             finally
             {
-                _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.None;
+                _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.Inactive;
             }
 
         }

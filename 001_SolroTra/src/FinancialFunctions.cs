@@ -200,7 +200,7 @@ namespace SolroTra
                         {
                             _sessionState =
                                 connectionAddIn.GetType().InvokeMember("SessionState",
-                                    BindingFlags.Public |
+                                    BindingFlags.Public | BindingFlags.Instance |
                                     BindingFlags.GetProperty,
                                     null, connectionAddIn, new object[] { }) as IAddinSessionState;
                         }
