@@ -1,0 +1,96 @@
+using System.Windows.Forms;
+using SolroTra.Library;
+using SolroTra.Shared;
+using Xunit;
+
+namespace SolroTra.Tests
+{
+    public class DialogTests
+    {
+        private bool _made;
+        private bool _canceled;
+
+        private Dialogs LogIn(params System.Func<Form, System.Action>[] answers)
+        {
+            _made = _canceled = false;
+            return Dialogs.Run(() => Login.Run(ref _made, ref _canceled), answers);
+        }
+
+        [Fact]
+        public void LoginConnectsAndRemembersWhatWasTyped()
+        {
+            LibTools.UserID = 0;
+            Assert.Empty(LogIn(Dialogs.LogIn(Ledger.User, Ledger.Password)).Messages);
+            Assert.True(_made);
+            Assert.False(_canceled);
+            Assert.Equal(1, LibTools.UserID);
+            Assert.Equal(Ledger.ConnStr(Ledger.User, Ledger.Password), LibTools.ConnStr);
+            Assert.Equal(Ledger.Server, LibTools.ServerName);
+
+            string offered = null;
+            LogIn(Dialogs.Cancel<Login>(form => offered = Dialogs.Field(form, "serverTextBox").Text + "|" +
+                Dialogs.Field(form, "databaseTextBox").Text + "|" + Dialogs.Field(form, "userNameTextBox").Text));
+            Assert.Equal(Ledger.Server + "|" + Ledger.Database + "|" + Ledger.User, offered);
+            Assert.True(_canceled);
+            Assert.False(_made);
+        }
+
+        [Fact]
+        public void LoginRefusesSaWrongPasswordsUnknownUsersAndUnreachableServers()
+        {
+            LibTools.UserID = 0;
+            Assert.Equal(new[] { Resources.Login_SAUser }, LogIn(Dialogs.LogIn("sa", "x"), Dialogs.Cancel<Login>()).Messages);
+            Assert.True(_canceled);
+            Assert.Equal(new[] { Resources.Login_InvalidPassword }, LogIn(Dialogs.LogIn(Ledger.User, "wrong")).Messages);
+            Assert.False(_made || _canceled);
+            Assert.Equal(new[] { string.Format(Resources.Login_InvalidUser, "nobody") }, LogIn(Dialogs.LogIn("nobody", "nobody-pw")).Messages);
+            Assert.Equal(new[] { string.Format(Resources.Login_ConnectionFailed, "127.0.0.1,1") },
+                LogIn(Dialogs.LogIn(Ledger.User, Ledger.Password, "127.0.0.1,1")).Messages);
+            Assert.False(_made || _canceled);
+            Assert.Equal(0, LibTools.UserID);
+        }
+
+        private static ExcellentFunctionHandler RecordedCalls()
+        {
+            Ledger.Connect();
+            var handler = new ExcellentFunctionHandler(new ExcellentFunctionDataProvider());
+            handler.FastRecalcMode = SharedEnums.FastRecalcModes.CachingCalculations;
+            handler.MivirixPL("1", "4000", Ledger.January1, Ledger.January31, "I");
+            handler.MivirixBAL("1,3", "1000", Ledger.January31, "I", "I", "I", "X", "X", "X");
+            handler.MivirixBUD("1", "4000", Ledger.January1, Ledger.January31, "B");
+            handler.MivirixGLDesc("4000");
+            return handler;
+        }
+
+        [Fact]
+        public void FastCalcDialogFetchesEveryRecordedItem()
+        {
+            ExcellentFunctionHandler handler = RecordedCalls();
+            Dialogs.Run(() => new FastCalcDialog(handler).ShowDialog());
+            var bundle = (ExcellentFunctionBundle)handler.FunctionBundles[0];
+            Assert.Equal(new[] { -1000m, 950m, -1200m }, new[] { Single(bundle.PlDictionary).Result, Single(bundle.BalDictionary).Result, Single(bundle.BudDictionary).Result });
+            Assert.Equal("Sales", Single(bundle.GlDescDictionary).Result);
+            Assert.Equal(SharedEnums.FastRecalcModes.CachingCalculations, handler.FastRecalcMode);
+        }
+
+        [Fact]
+        public void FastCalcDialogStopsOnCancel()
+        {
+            ExcellentFunctionHandler handler = RecordedCalls();
+            string status = null;
+            Dialogs.Run(() => new FastCalcDialog(handler).ShowDialog(), form => () =>
+            {
+                ((Button)Dialogs.Field(form, "cancelButton")).PerformClick();
+                status = Dialogs.Field(form, "statusLabel").Text;
+            });
+            var bundle = (ExcellentFunctionBundle)handler.FunctionBundles[0];
+            Assert.Equal(string.Empty, Single(bundle.GlDescDictionary).Result);
+            Assert.Equal(Resources.FastCalcDialog_Canceling, status);
+        }
+
+        private static T Single<T>(System.Collections.Generic.Dictionary<string, T> items)
+        {
+            return System.Linq.Enumerable.Single(items.Values);
+        }
+    }
+}
