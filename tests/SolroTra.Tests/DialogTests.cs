@@ -20,7 +20,7 @@ namespace SolroTra.Tests
         public void LoginConnectsAndRemembersWhatWasTyped()
         {
             LibTools.UserID = 0;
-            Assert.Empty(LogIn(Dialogs.LogIn(Ledger.User, Ledger.Password)).Messages);
+            Assert.Equal(new[] { "Login" }, LogIn(Dialogs.LogIn(Ledger.User, Ledger.Password)).Shown);
             Assert.True(_made);
             Assert.False(_canceled);
             Assert.Equal(1, LibTools.UserID);
@@ -39,13 +39,13 @@ namespace SolroTra.Tests
         public void LoginRefusesSaWrongPasswordsUnknownUsersAndUnreachableServers()
         {
             LibTools.UserID = 0;
-            Assert.Equal(new[] { Resources.Login_SAUser }, LogIn(Dialogs.LogIn("sa", "x"), Dialogs.Cancel<Login>()).Messages);
+            Assert.Equal(new[] { "Login", Resources.Login_SAUser }, LogIn(Dialogs.LogIn("sa", "x"), Dialogs.Cancel<Login>()).Shown);
             Assert.True(_canceled);
-            Assert.Equal(new[] { Resources.Login_InvalidPassword }, LogIn(Dialogs.LogIn(Ledger.User, "wrong")).Messages);
+            Assert.Equal(new[] { "Login", Resources.Login_InvalidPassword }, LogIn(Dialogs.LogIn(Ledger.User, "wrong")).Shown);
             Assert.False(_made || _canceled);
-            Assert.Equal(new[] { string.Format(Resources.Login_InvalidUser, "nobody") }, LogIn(Dialogs.LogIn("nobody", "nobody-pw")).Messages);
-            Assert.Equal(new[] { string.Format(Resources.Login_ConnectionFailed, "127.0.0.1,1") },
-                LogIn(Dialogs.LogIn(Ledger.User, Ledger.Password, "127.0.0.1,1")).Messages);
+            Assert.Equal(new[] { "Login", string.Format(Resources.Login_InvalidUser, "nobody") }, LogIn(Dialogs.LogIn("nobody", "nobody-pw")).Shown);
+            Assert.Equal(new[] { "Login", string.Format(Resources.Login_ConnectionFailed, "127.0.0.1,1") },
+                LogIn(Dialogs.LogIn(Ledger.User, Ledger.Password, "127.0.0.1,1")).Shown);
             Assert.False(_made || _canceled);
             Assert.Equal(0, LibTools.UserID);
         }

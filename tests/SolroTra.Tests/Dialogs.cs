@@ -10,11 +10,12 @@ namespace SolroTra.Tests
     /// Answers the dialogs that a test's action opens, as a user would, from a timer in their message loop:
     /// the dialog on top gets the next answer if that answer takes it (posted, as a timer does not tick while
     /// its own tick runs, and an answer may open a message box), and a message box that no answer takes is
-    /// closed with OK. Every message box's text is kept in Messages.
+    /// closed with OK. Shown lists the dialogs in the order they showed: a message box by its text, another
+    /// dialog by its class name.
     /// </summary>
     internal sealed class Dialogs
     {
-        public readonly List<string> Messages = new List<string>();
+        public readonly List<string> Shown = new List<string>();
 
         public static Dialogs Run(Action action, params Func<Form, Action>[] answers)
         {
@@ -22,7 +23,7 @@ namespace SolroTra.Tests
             int next = 0;
             var busy = new HashSet<Form>();
             var read = new HashSet<Form>();
-            DateTime giveUp = DateTime.Now.AddSeconds(60);
+            DateTime giveUp = DateTime.Now.AddSeconds(30);
             using (var timer = new Timer { Interval = 1 })
             {
                 timer.Tick += (sender, e) =>
@@ -30,7 +31,7 @@ namespace SolroTra.Tests
                     Form form = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Visible);
                     if (form == null || busy.Contains(form)) return;
                     string message = MessageText(form);
-                    if (message != null && read.Add(form)) dialogs.Messages.Add(message);
+                    if (read.Add(form)) dialogs.Shown.Add(message ?? form.GetType().Name);
                     Action answer = next < answers.Length ? answers[next](form) : null;
                     if (answer != null)
                     {
@@ -43,10 +44,14 @@ namespace SolroTra.Tests
                             if (form.DialogResult == DialogResult.None) busy.Remove(form);
                         }));
                     }
-                    else if (message != null || DateTime.Now > giveUp)
+                    else if (message != null)
                     {
                         busy.Add(form);
                         form.DialogResult = DialogResult.OK;
+                    }
+                    else if (DateTime.Now > giveUp)
+                    {
+                        form.Close();
                     }
                 };
                 timer.Start();
