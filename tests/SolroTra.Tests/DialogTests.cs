@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using SolroTra.Library;
 using SolroTra.Shared;
@@ -50,10 +51,10 @@ namespace SolroTra.Tests
             Assert.Equal(0, LibTools.UserID);
         }
 
-        private static ExcellentFunctionHandler RecordedCalls()
+        private static ExcellentFunctionHandler RecordedCalls(IExcellentFunctionDataProvider provider)
         {
             Ledger.Connect();
-            var handler = new ExcellentFunctionHandler(new ExcellentFunctionDataProvider());
+            var handler = new ExcellentFunctionHandler(provider);
             handler.FastRecalcMode = SharedEnums.FastRecalcModes.CachingCalculations;
             handler.MivirixPL("1", "4000", Ledger.January1, Ledger.January31, "I");
             handler.MivirixBAL("1,3", "1000", Ledger.January31, "I", "I", "I", "X", "X", "X");
@@ -65,7 +66,7 @@ namespace SolroTra.Tests
         [Fact]
         public void FastCalcDialogFetchesEveryRecordedItem()
         {
-            ExcellentFunctionHandler handler = RecordedCalls();
+            ExcellentFunctionHandler handler = RecordedCalls(new ExcellentFunctionDataProvider());
             Dialogs.Run(() => new FastCalcDialog(handler).ShowDialog());
             var bundle = (ExcellentFunctionBundle)handler.FunctionBundles[0];
             Assert.Equal(new[] { -1000m, 950m, -1200m }, new[] { Single(bundle.PlDictionary).Result, Single(bundle.BalDictionary).Result, Single(bundle.BudDictionary).Result });
@@ -73,24 +74,56 @@ namespace SolroTra.Tests
             Assert.Equal(SharedEnums.FastRecalcModes.CachingCalculations, handler.FastRecalcMode);
         }
 
+        /// <summary>The ledger, with the user pressing Cancel while the first P&amp;L is fetched.</summary>
+        private class CancelingProvider : IExcellentFunctionDataProvider
+        {
+            private readonly ExcellentFunctionDataProvider _ledger = new ExcellentFunctionDataProvider();
+            public string Status;
+
+            public decimal GetPl(string storeNumSql, string glAcctNumSql, string cogsGlAcctNumSql, System.DateTime startDate, System.DateTime endDate, bool includeOpen, bool includeClosed, bool includeUnpostedDsrs, bool includeUnpostedAp, bool includeUnpostedInvJe, bool includeUnpostedGenJrn)
+            {
+                Form dialog = Application.OpenForms.OfType<FastCalcDialog>().Single();
+                ((Button)Dialogs.Field(dialog, "cancelButton")).PerformClick();
+                Status = Dialogs.Field(dialog, "statusLabel").Text;
+                return _ledger.GetPl(storeNumSql, glAcctNumSql, cogsGlAcctNumSql, startDate, endDate, includeOpen, includeClosed, includeUnpostedDsrs, includeUnpostedAp, includeUnpostedInvJe, includeUnpostedGenJrn);
+            }
+
+            public decimal GetBal(string storeNumSql, string glAcctNumSql, System.DateTime asOfDate, bool includeOpen, bool includeClosed, bool includeUnpostedDsrs, bool includeUnpostedAp, bool includeUnpostedInvJe, bool includeUnpostedGenJrn)
+            {
+                return _ledger.GetBal(storeNumSql, glAcctNumSql, asOfDate, includeOpen, includeClosed, includeUnpostedDsrs, includeUnpostedAp, includeUnpostedInvJe, includeUnpostedGenJrn);
+            }
+
+            public decimal GetBud(string storeNumSql, string glAcctNumSql, string codeSql, System.DateTime startDate, System.DateTime endDate)
+            {
+                return _ledger.GetBud(storeNumSql, glAcctNumSql, codeSql, startDate, endDate);
+            }
+
+            public string GetGlDesc(string accountNumber)
+            {
+                return _ledger.GetGlDesc(accountNumber);
+            }
+
+            public ExcelGetPLDetailRecord[] GetPLDetail(string storeNumSql, string glAcctNumSql, string cogsGlAcctNumSql, System.DateTime startDate, System.DateTime endDate, bool includeOpen, bool includeClosed, bool includeUnpostedDsrs, bool includeUnpostedAp, bool includeUnpostedInvJe, bool includeUnpostedGenJrn)
+            {
+                return _ledger.GetPLDetail(storeNumSql, glAcctNumSql, cogsGlAcctNumSql, startDate, endDate, includeOpen, includeClosed, includeUnpostedDsrs, includeUnpostedAp, includeUnpostedInvJe, includeUnpostedGenJrn);
+            }
+        }
+
         [Fact]
         public void FastCalcDialogStopsOnCancel()
         {
-            ExcellentFunctionHandler handler = RecordedCalls();
-            string status = null;
-            Dialogs.Run(() => new FastCalcDialog(handler).ShowDialog(), form => () =>
-            {
-                ((Button)Dialogs.Field(form, "cancelButton")).PerformClick();
-                status = Dialogs.Field(form, "statusLabel").Text;
-            });
+            var provider = new CancelingProvider();
+            ExcellentFunctionHandler handler = RecordedCalls(provider);
+            Dialogs.Run(() => new FastCalcDialog(handler).ShowDialog());
             var bundle = (ExcellentFunctionBundle)handler.FunctionBundles[0];
+            Assert.Equal(new[] { -1000m, 0m, 0m }, new[] { Single(bundle.PlDictionary).Result, Single(bundle.BalDictionary).Result, Single(bundle.BudDictionary).Result });
             Assert.Equal(string.Empty, Single(bundle.GlDescDictionary).Result);
-            Assert.Equal(Resources.FastCalcDialog_Canceling, status);
+            Assert.Equal(Resources.FastCalcDialog_Canceling, provider.Status);
         }
 
         private static T Single<T>(System.Collections.Generic.Dictionary<string, T> items)
         {
-            return System.Linq.Enumerable.Single(items.Values);
+            return items.Values.Single();
         }
     }
 }
