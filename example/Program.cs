@@ -49,18 +49,16 @@ namespace SolroTra.Example
                         Range target = excel.Range[rest];
                         target.Select();
                         Find<ADXExcelAppEvents>(addin).Single().RaiseSheetBeforeRightClick(excel.ActiveSheet, target);
-                        ADXContextMenu contextMenu = Find<ADXContextMenu>(addin).Single();
-                        Console.WriteLine("context menu: " + string.Join(", ", contextMenu.Controls.Where(x => x.Visible).Select(x => x.Caption)));
+                        Console.WriteLine("context menu: " + string.Join(", ", Find<ADXContextMenu>(addin).Single().Buttons.Where(x => x.Visible).Select(x => x.Caption)));
                         break;
                     case "menu":
-                        Click(Find<ADXMainMenu>(addin).SelectMany(x => x.Controls).OfType<ADXCommandBarPopup>().SelectMany(x => x.Controls), rest);
+                        Click(Find<ADXMainMenu>(addin).SelectMany(x => x.Buttons), rest);
                         break;
                     case "context":
-                        Click(Find<ADXContextMenu>(addin).SelectMany(x => x.Controls).Where(x => x.Visible), rest);
+                        Click(Find<ADXContextMenu>(addin).SelectMany(x => x.Buttons).Where(x => x.Visible), rest);
                         break;
                     case "ribbon":
-                        ADXRibbonButton ribbonButton = Find<ADXRibbonTab>(addin).SelectMany(x => x.Controls).OfType<ADXRibbonGroup>()
-                            .SelectMany(x => x.Controls).OfType<ADXRibbonButton>().FirstOrDefault(x => x.Caption == rest);
+                        ADXRibbonButton ribbonButton = Find<ADXRibbonTab>(addin).SelectMany(x => x.Buttons).FirstOrDefault(x => x.Caption == rest);
                         if (ribbonButton == null) Console.WriteLine("no ribbon button " + rest);
                         else ribbonButton.PerformClick();
                         break;
@@ -103,9 +101,9 @@ namespace SolroTra.Example
             return addin.GetContainer().Components.OfType<T>();
         }
 
-        private static void Click(System.Collections.Generic.IEnumerable<ADXCommandBarControl> controls, string caption)
+        private static void Click(System.Collections.Generic.IEnumerable<ADXCommandBarButton> buttons, string caption)
         {
-            ADXCommandBarButton button = controls.OfType<ADXCommandBarButton>().FirstOrDefault(x => x.Caption == caption);
+            ADXCommandBarButton button = buttons.FirstOrDefault(x => x.Caption == caption);
             if (button == null) Console.WriteLine("no button " + caption);
             else button.PerformClick();
         }

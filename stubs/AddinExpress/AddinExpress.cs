@@ -3,6 +3,7 @@
 // (connecting a module to the Excel stand-in, clicking controls, raising events).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -99,6 +100,10 @@ namespace AddinExpress.MSO
         public bool Temporary { get; set; }
         public int UpdateCounter { get; set; }
         public List<ADXCommandBarControl> Controls { get; } = new List<ADXCommandBarControl>();
+
+        // Host side: the bar's buttons as Office shows them, those of its popups included.
+        public IEnumerable<ADXCommandBarButton> Buttons =>
+            Controls.OfType<ADXCommandBarButton>().Concat(Controls.OfType<ADXCommandBarPopup>().SelectMany(x => x.Controls.OfType<ADXCommandBarButton>()));
     }
 
     public class ADXMainMenu : ADXCommandBar
@@ -153,6 +158,9 @@ namespace AddinExpress.MSO
     {
         public ADXRibbonTab(IContainer container) : base(container) { }
         public List<ADXRibbonControl> Controls { get; } = new List<ADXRibbonControl>();
+
+        // Host side: the tab's buttons, group by group.
+        public IEnumerable<ADXRibbonButton> Buttons => Controls.OfType<ADXRibbonGroup>().SelectMany(x => x.Controls).OfType<ADXRibbonButton>();
     }
 
     public class ADXRibbonGroup : ADXRibbonControl

@@ -47,12 +47,10 @@ namespace SolroTra.Tests
         /// <summary>Clicks the add-in's button in the main menu, the cell context menu or the ribbon.</summary>
         public Dialogs Click(string place, string caption, params Func<Form, Action>[] answers)
         {
-            IEnumerable<object> buttons =
-                place == "menu" ? Find<ADXMainMenu>().SelectMany(x => x.Controls).OfType<ADXCommandBarPopup>().SelectMany(x => x.Controls).Cast<object>() :
-                place == "context" ? Find<ADXContextMenu>().SelectMany(x => x.Controls).Cast<object>() :
-                Find<ADXRibbonTab>().SelectMany(x => x.Controls).OfType<ADXRibbonGroup>().SelectMany(x => x.Controls).Cast<object>();
-            object button = buttons.Single(x => (x as ADXCommandBarControl)?.Caption == caption || (x as ADXRibbonControl)?.Caption == caption);
-            return Dialogs.Run(button is ADXRibbonButton ? (Action)((ADXRibbonButton)button).PerformClick : ((ADXCommandBarButton)button).PerformClick, answers);
+            Action click = place == "ribbon" ? (Action)Find<ADXRibbonTab>().SelectMany(x => x.Buttons).Single(x => x.Caption == caption).PerformClick :
+                (place == "menu" ? Find<ADXMainMenu>().SelectMany(x => x.Buttons) : Find<ADXContextMenu>().SelectMany(x => x.Buttons))
+                .Single(x => x.Caption == caption).PerformClick;
+            return Dialogs.Run(click, answers);
         }
 
         /// <summary>Right-clicks a cell as Excel does, and gives the context menu's visible buttons.</summary>
@@ -60,7 +58,7 @@ namespace SolroTra.Tests
         {
             Select(address);
             Find<ADXExcelAppEvents>().Single().RaiseSheetBeforeRightClick(Excel.ActiveSheet, Excel.ActiveCell);
-            return Find<ADXContextMenu>().SelectMany(x => x.Controls).Where(x => x.Visible).Select(x => x.Caption).ToArray();
+            return Find<ADXContextMenu>().SelectMany(x => x.Buttons).Where(x => x.Visible).Select(x => x.Caption).ToArray();
         }
 
         private IEnumerable<T> Find<T>()
