@@ -342,8 +342,10 @@ namespace SolroTra
                         ActiveSheet.EnableCalculation = true; ;         // enable
                         ActiveSheet.Calculate();
                         
-						var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler);
-                        fastCalcDialog.ShowDialog();
+						using (var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler))
+                        {
+                            fastCalcDialog.ShowDialog();
+                        }
                         
 						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.LoadingCalculations;
                         ActiveSheet.EnableCalculation = false;          // disable 
@@ -375,8 +377,10 @@ namespace SolroTra
                         _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.CachingCalculations;
                         ExcelApp.CalculateFull();
                         
-						var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler);
-                        fastCalcDialog.ShowDialog();
+						using (var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler))
+                        {
+                            fastCalcDialog.ShowDialog();
+                        }
                         
 						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.LoadingCalculations;
                         ExcelApp.CalculateFull();
@@ -613,7 +617,14 @@ namespace SolroTra
             function = function.Replace(" ", String.Empty);
             
             int iStart = function.ToUpper().IndexOf(PL_FUNCTION) + PL_FUNCTION.Length;
-            int iEnd = function.LastIndexOf(")") - 1;
+            // PL's own closing parenthesis, not the last one of the formula
+            int iEnd = iStart;
+            for (int depth = 1; iEnd < function.Length; iEnd++)
+            {
+                if (function[iEnd] == '(') depth++;
+                else if (function[iEnd] == ')' && --depth == 0) break;
+            }
+            iEnd--;
 
             if (iStart > function.Length || iEnd < iStart)
             {

@@ -63,7 +63,7 @@ namespace SolroTra
             var cellValue = string.Empty;
             try
             {
-                cellValue = application.Range[cellRange].Value.ToString().Trim();
+                cellValue = Convert.ToString(application.Range[cellRange].Value).Trim();
             }
             catch
             {

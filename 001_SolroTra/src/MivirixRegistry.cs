@@ -95,7 +95,7 @@ namespace SolroTra
 
 			try
 			{
-				writeKey = GetRegistryKey (key, subKey);
+				writeKey = GetRegistryKey (key, subKey, true);
 
 				if (writeKey == null)
 				{
@@ -128,11 +128,12 @@ namespace SolroTra
 
 			 try
 			{
-                readKey = GetRegistryKey (key, subKey);
+                readKey = GetRegistryKey (key, subKey, false);
 
+                // a key that does not exist holds no value
                 if (readKey == null)
 				{
-                    throw new Exception("Failed to open specified SubKey [" + GetKeyName(key) + "\\" + subKey + "]");
+                    return null;
 				}
 				
 				return readKey.GetValue (entryName);
@@ -154,8 +155,9 @@ namespace SolroTra
 		/// </summary>
 		/// <param name="key"></param>
 		/// <param name="subKey"></param>
-		/// <returns></returns>
-		private static RegistryKey GetRegistryKey (Key key,string subKey)
+		/// <param name="create">true to create the missing keys and open them for writing; false to open them read-only</param>
+		/// <returns>null if create is false and a key does not exist</returns>
+		private static RegistryKey GetRegistryKey (Key key,string subKey, bool create)
 		{
 			if (subKey == null || subKey.Length == 0)
 			{
@@ -191,7 +193,10 @@ namespace SolroTra
 
 			foreach (string curSubKey in subKeyList)
 			{
-				openKey = openKey.CreateSubKey (curSubKey);
+				RegistryKey parentKey = openKey;
+				openKey = create ? openKey.CreateSubKey (curSubKey) : openKey.OpenSubKey (curSubKey);
+				if (parentKey != baseKey) parentKey.Close();
+				if (openKey == null) break;
 			}
 		
 			return openKey;
@@ -242,7 +247,9 @@ namespace SolroTra
 
             foreach (string curSubKey in subKeyList)
             {
+                RegistryKey parentKey = openKey;
                 openKey = openKey.OpenSubKey(curSubKey);
+                if (parentKey != baseKey) parentKey.Close();
                 if (openKey == null)
                 {
                     break;
@@ -254,6 +261,7 @@ namespace SolroTra
                 return false;
             }
            
+            openKey.Close();
             return true;
         }
 

@@ -79,6 +79,13 @@ namespace SolroTra.Tests
             Assert.Equal(new[] { string.Format(Resources.Excel_ClearSheetNameFirst, "PL Detail") },
                 _book.Click("ribbon", "Get PL Detail", Dialogs.Message(DialogResult.Yes)).Shown);
             Assert.Equal(new object[] { "Store", 1.0, 1000.0 }, _book.Values("A1", "A2", "H4"));
+
+            // the arguments end at PL's own closing parenthesis
+            _book.Excel.Range["Sheet1!D9"].Formula = "=PL(B1,B2,B3,B4)*(1+0)";
+            _book.Select("Sheet1!D9");
+            Assert.Equal(new[] { string.Format(Resources.Excel_ClearSheetNameFirst, "PL Detail") },
+                _book.Click("menu", "Get PL Detail", Dialogs.Message(DialogResult.Yes)).Shown);
+            Assert.Equal(new object[] { 1.0, 1000.0 }, _book.Values("A2", "H4"));
         }
 
         [Fact]

@@ -34,6 +34,19 @@ namespace SolroTra.Tests
             Assert.Equal(Ledger.Server + "|" + Ledger.Database + "|" + Ledger.User, offered);
             Assert.True(_canceled);
             Assert.False(_made);
+
+            // where nothing was remembered yet, reading it creates no key
+            string baseSubKey = MivirixRegistry.BaseSubKey;
+            MivirixRegistry.BaseSubKey = baseSubKey + System.Guid.NewGuid().ToString("N") + @"\";
+            try
+            {
+                LogIn(Dialogs.Cancel<Login>());
+                Assert.False(MivirixRegistry.IsValidKey(MivirixRegistry.Key.HKEY_CURRENT_USER, MivirixRegistry.BaseSubKey.TrimEnd('\\')));
+            }
+            finally
+            {
+                MivirixRegistry.BaseSubKey = baseSubKey;
+            }
         }
 
         [Fact]
