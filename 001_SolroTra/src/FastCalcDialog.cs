@@ -7,7 +7,7 @@ namespace SolroTra
 {
     /// <summary>
     /// Fetches the result of every calculation that the function handler recorded in its bundles,
-    /// showing the progress, until done or canceled; then it closes itself.
+    /// showing the progress, until done, canceled or a fetch fails; then it closes itself.
     /// </summary>
     public class FastCalcDialog : Form
     {
@@ -65,6 +65,10 @@ namespace SolroTra
                 {
                     CalculateBundle((ExcellentFunctionBundle)_functionHandler.FunctionBundles[i], i + 1);
                 }
+            }
+            catch (Exception ex)
+            {
+                SharedTools.ShowInnermostExceptionMessage(ex);
             }
             finally
             {

@@ -138,6 +138,11 @@ namespace SolroTra.Shared
         }
         public ExcelGetPLDetailRecord[] MivirixPLDetail(string storeList, string accountList, DateTime startDate, DateTime endDate, string includeOpen, string includeClosed, string includeUnpostedDSRs, string includeUnpostedAP, string includeUnpostedInvJE, string includeUnpostedGenJrn)
         {
+            // as MivirixPL: no stores or accounts, no lines
+            if (storeList.IsEmpty() || accountList.IsEmpty())
+            {
+                return NoMivirixPLDetail();
+            }
             IncludeValues includeValues = new IncludeValues(includeOpen, includeClosed, includeUnpostedDSRs, includeUnpostedAP, includeUnpostedInvJE, includeUnpostedGenJrn);
 
             try
@@ -222,6 +227,7 @@ namespace SolroTra.Shared
             }
             catch
             {
+                throw;
             }
             return result;
         }
@@ -271,7 +277,7 @@ namespace SolroTra.Shared
                     }
                     catch (Exception)
                     {
-
+                        throw;
                     }
                     break;
                 case SharedEnums.FastRecalcModes.CachingCalculations:
@@ -323,6 +329,7 @@ namespace SolroTra.Shared
                     }
                     catch
                     {
+                        throw;
                     }
                     break;
                 case SharedEnums.FastRecalcModes.CachingCalculations:

@@ -149,7 +149,7 @@ namespace SolroTra.Shared
                     result += result.Length == 0 ? fragment : string.Format(" OR{0}", fragment);
                 }
             }
-            return fragments.Length > 0 ? string.Format(" AND ({0}) ", result) : string.Empty;
+            return result.Length > 0 ? string.Format(" AND ({0}) ", result) : string.Empty;
         }
 
         /// <summary>

@@ -32,6 +32,7 @@ namespace SolroTra.Tests
         {
             Assert.Equal(" AND ( storenum = 1 OR storenum = 2) ", SharedTools.StoreNumStr("1,,2,"));
             Assert.Equal(string.Empty, SharedTools.StoreNumStr(""));
+            Assert.Equal(string.Empty, SharedTools.StoreNumStr(" , "));
             Assert.Equal(string.Empty, SharedTools.GlAcctQueryStr(null));
         }
 
