@@ -24,12 +24,13 @@ namespace SolroTra.Example
             {
                 Set(excel, line);
             }
-            excel.Calculation = XlCalculation.xlCalculationAutomatic;
             ((Worksheet)excel.Worksheets[1]).Activate();
 
             var addin = new AddinModule();
             addin.Connect(excel);
             new FinancialFunctions().Connect(excel);
+            // back to automatic only once the functions are there, so no formula calculates without them
+            excel.Calculation = XlCalculation.xlCalculationAutomatic;
 
             Console.WriteLine("commands: select|set|rightclick Sheet!Cell, menu|ribbon|context <caption>, print");
             string command;
