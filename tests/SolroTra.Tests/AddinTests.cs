@@ -98,6 +98,10 @@ namespace SolroTra.Tests
             _book.Excel.Range["Sheet1!D9"].Formula = "=PL(\"2\",B2,B3,B4)";
             _book.Select("Sheet1!D9");
             Assert.Equal(new[] { Resources.Excel_NoData }, _book.Click("menu", "Get PL Detail").Shown);
+            // an empty store cell gives no lines, as PL gives zero
+            _book.Excel.Range["Sheet1!D9"].Formula = "=PL(B8,B2,B3,B4)";
+            _book.Select("Sheet1!D9");
+            Assert.Equal(new[] { Resources.Excel_NoData }, _book.Click("menu", "Get PL Detail").Shown);
         }
 
         [Fact]
