@@ -1,4 +1,4 @@
--- A sample ledger for the example (loaded after 002_SolroTraLibrary/db/schema.sql).
+-- A sample ledger for the example (loaded after SolroTra.Library/db/schema.sql).
 -- Log In as mgarcia / ledger-demo: she may see stores 101 and 102 (open) and 103 (closed), not 104.
 CREATE ROLE mgarcia LOGIN PASSWORD 'ledger-demo';
 GRANT SELECT ON ALL TABLES IN SCHEMA public TO mgarcia;

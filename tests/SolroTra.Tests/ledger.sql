@@ -1,4 +1,4 @@
--- The tests' ledger (loaded after 002_SolroTraLibrary/db/schema.sql by scripts/with-ledger).
+-- The tests' ledger (loaded after SolroTra.Library/db/schema.sql by scripts/with-ledger).
 -- jsmith may see stores 1 (open) and 3 (closed), not store 2; nobody can log in but is no SolroTra user.
 CREATE ROLE jsmith LOGIN PASSWORD 'jsmith-pw';
 CREATE ROLE nobody LOGIN PASSWORD 'nobody-pw';
