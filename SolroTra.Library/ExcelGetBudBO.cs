@@ -261,16 +261,12 @@ namespace SolroTra.Library
 
 		private string GetInsertStatement()
 		{
-			string sql = "";
-
-			return sql;
+			return "";
 		}
 
 		private string GetUpdateStatement()
 		{
-			string sql = "";
-
-			return sql;
+			return "";
 		}
 
 		private int DoInsertUpdate(SqlCommand cm)
@@ -287,9 +283,7 @@ namespace SolroTra.Library
 		/// </summary>
 		private string GetDeleteStatement(object criteria)
 		{
-			string sql = "";
-
-			return sql;
+			return "";
 		}
 
 		private int DoDelete(SqlCommand cm)

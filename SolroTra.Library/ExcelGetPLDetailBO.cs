@@ -12,14 +12,12 @@ namespace SolroTra.Library
   {
     private string GetInsertStatement()
     {
-      return "" +
-      "";
+      return "";
     }
 
     private string GetUpdateStatement()
     {
-      return "" +
-      "";
+      return "";
     }
 
     private int DoInsertUpdate(SqlCommand cm)
@@ -29,8 +27,7 @@ namespace SolroTra.Library
 
     private string GetDeleteStatement(object criteria)
     {
-      return "" +
-      "";
+      return "";
     }
 
 
@@ -57,26 +54,22 @@ namespace SolroTra.Library
 
     public static bool CanAddObject()
     {
-      bool ret = true;
-      return ret;
+      return true;
     }
 
     public static bool CanGetObject()
     {
-      bool ret = true;
-      return ret;
+      return true;
     }
 
     public static bool CanEditObject()
     {
-      bool ret = true;
-      return ret;
+      return true;
     }
 
     public static bool CanDeleteObject()
     {
-      bool ret = true;
-      return ret;
+      return true;
     }
 
     // called to create a new ExcelGetPLDetailBO

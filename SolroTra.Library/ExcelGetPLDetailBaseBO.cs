@@ -109,7 +109,7 @@ namespace SolroTra.Library
       }
       set
       {
-        if (!(_Date == value))
+        if (_Date != value)
         {
           _Date = value;
           MarkDirty("Date");

@@ -276,16 +276,12 @@ namespace SolroTra.Library
 
 		private string GetInsertStatement()
 		{
-			string sql = "";
-
-			return sql;
+			return "";
 		}
 
 		private string GetUpdateStatement()
 		{
-			string sql = "";
-
-			return sql;
+			return "";
 		}
 
 		private int DoInsertUpdate(SqlCommand cm)
@@ -302,9 +298,7 @@ namespace SolroTra.Library
 		/// </summary>
 		private string GetDeleteStatement(object criteria)
 		{
-			string sql = "";
-
-			return sql;
+			return "";
 		}
 
 		private int DoDelete(SqlCommand cm)

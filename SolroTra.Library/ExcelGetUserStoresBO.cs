@@ -89,7 +89,7 @@ namespace SolroTra.Library
         }
         #endregion
 
-        #region ActionGetDeleteCritieral, GetDeleteCriteria
+        #region GetIdValue, GetDeleteCriteria
         protected override object GetIdValue()
         {
             return _guid;
@@ -121,7 +121,7 @@ namespace SolroTra.Library
         {
             // Value properties
             int i = 0;
-            this._storenum = dr.GetNullableInt32(i++);;
+            this._storenum = dr.GetNullableInt32(i++);
             MarkOld();
         }
 
@@ -138,8 +138,7 @@ namespace SolroTra.Library
 
         private int DoInsertUpdate(SqlCommand cm)
         {
-            int numRows = cm.ExecuteNonQuery();
-            return numRows;
+            return cm.ExecuteNonQuery();
         }
 
         private string GetDeleteStatement(object criteria)
@@ -149,8 +148,7 @@ namespace SolroTra.Library
 
         private int DoDelete(SqlCommand cm)
         {
-            int numRows = cm.ExecuteNonQuery();
-            return numRows;
+            return cm.ExecuteNonQuery();
         }
 
 

@@ -87,16 +87,14 @@ namespace SolroTra.Library
 
         public static ExcelGetUserStoresBOC GetBOC(int userid, string storenumsql) 
         {
-            ExcelGetUserStoresBOC retVal = GetBOC(userid, storenumsql, false, false, null);
-            return retVal;
+            return GetBOC(userid, storenumsql, false, false, null);
         
         }
 
         public static ExcelGetUserStoresBOC GetBOC(
          int userid, string storenumsql, SqlConnection conn)
         {
-            ExcelGetUserStoresBOC retVal = GetBOC(userid, storenumsql, false, false, conn);
-            return retVal;
+            return GetBOC(userid, storenumsql, false, false, conn);
         
         }
 
@@ -104,8 +102,7 @@ namespace SolroTra.Library
           int userid, string storenumsql, bool isChild, bool objectsAreChildren)
 
         {
-            ExcelGetUserStoresBOC retVal = GetBOC(userid, storenumsql, isChild, objectsAreChildren, null);
-            return retVal;
+            return GetBOC(userid, storenumsql, isChild, objectsAreChildren, null);
         
         }
      
