@@ -168,7 +168,7 @@ namespace SolroTra.Shared
         // startDate and endDate are the beginning and ending dates of the P&L range being calculated.
         public decimal MivirixPL(string storeList, string accountList, DateTime startDate, DateTime endDate, string includeOpen)
         {
-            return MivirixPL(storeList, accountList, startDate, endDate, includeOpen, (string)null, (string)null, (string)null, (string)null, (string)null);
+            return MivirixPL(storeList, accountList, startDate, endDate, includeOpen, null, null, null, null, null);
         }
         // MivirixPL - Extended form of the simplest P&L
         // This extended form includes several additional "FastRecalc" capabilities.
@@ -245,7 +245,7 @@ namespace SolroTra.Shared
         // asOfDate is the date as of which the balance sheet is being calculated.
         public decimal MivirixBAL(string storeList, string accountList, DateTime asOfDate, string includeOpen)
         {
-            return MivirixBAL(storeList, accountList, asOfDate, includeOpen, (string)null, (string)null, (string)null, (string)null, (string)null);
+            return MivirixBAL(storeList, accountList, asOfDate, includeOpen, null, null, null, null, null);
         }
         // MivirixBAL - Extended form of the simplest BAL
         // This extended form includes several additional "FastRecalc" capabilities.

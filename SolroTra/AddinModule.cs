@@ -339,7 +339,7 @@ namespace SolroTra
                         _sessionState.FunctionHandler.ClearFunctionBundles();
                         _sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.CachingCalculations;
                         ActiveSheet.EnableCalculation = false;          // disable 
-                        ActiveSheet.EnableCalculation = true; ;         // enable
+                        ActiveSheet.EnableCalculation = true;           // enable
                         ActiveSheet.Calculate();
                         
 						using (var fastCalcDialog = new FastCalcDialog(_sessionState.FunctionHandler))
@@ -349,7 +349,7 @@ namespace SolroTra
                         
 						_sessionState.FunctionHandler.FastRecalcMode = FastRecalcModes.LoadingCalculations;
                         ActiveSheet.EnableCalculation = false;          // disable 
-                        ActiveSheet.EnableCalculation = true; ;         // enable
+                        ActiveSheet.EnableCalculation = true;           // enable
                         ActiveSheet.Calculate();
                     }
                 }
@@ -408,7 +408,7 @@ namespace SolroTra
                     _sessionState.ConnectionWasCancelled = false;
                     if(_sessionState.ConnectedToDataSource())    { 
                         ActiveSheet.EnableCalculation = false;          // disable 
-                        ActiveSheet.EnableCalculation = true; ;         // enable
+                        ActiveSheet.EnableCalculation = true;           // enable
                         ActiveSheet.Calculate();
                     }
                 }
@@ -467,7 +467,7 @@ namespace SolroTra
                         SharedTools.ShowMsg(string.Format(Resources.Excel_DataOverflowError,
                             (MAX_EXCEL_RECORDS_PER_SHEET-3)));
                     }
-                    var activeSheet = (Worksheet)null;
+                    Worksheet activeSheet = null;
                     int rowOffset = 1;
                     try {
                         activeSheet 

@@ -191,11 +191,8 @@ namespace SolroTra
                     try
                     {
                         Microsoft.Office.Core.COMAddIns addIns = ExcelApp.COMAddIns;
-                        object connectionAddIn;
                         object objectRef = "SolroTra.AddinModule";
-                        {
-                            connectionAddIn = addIns.Item(ref objectRef).Object;
-                        }
+                        object connectionAddIn = addIns.Item(ref objectRef).Object;
                         if (connectionAddIn != null)
                         {
                             _sessionState =
